@@ -35,12 +35,13 @@ namespace DrameTec.TextMenu.Tests
         public string Page( string name , string body )
         {
             File.WriteAllText( Path.Combine( folder , name ) , Header + body );
-            return Get( name , "" );
+            string contentType;
+            return host.Get( name , "" , out contentType );
         }
 
-        public string Get( string page , string query )
+        public string Get( string page , string query , out string contentType )
         {
-            return host.Get( page , query );
+            return host.Get( page , query , out contentType );
         }
 
         public void Dispose()
@@ -51,16 +52,35 @@ namespace DrameTec.TextMenu.Tests
 
     public class Host : MarshalByRefObject
     {
-        public string Get( string page , string query )
+        public string Get( string page , string query , out string contentType )
         {
             StringWriter writer = new StringWriter();
-            HttpRuntime.ProcessRequest( new SimpleWorkerRequest( page , query , writer ) );
+            Request request = new Request( page , query , writer );
+            HttpRuntime.ProcessRequest( request );
+            contentType = request.ContentType;
             return writer.ToString();
         }
 
         public override object InitializeLifetimeService()
         {
             return null;
+        }
+    }
+
+    public class Request : SimpleWorkerRequest
+    {
+        public string ContentType;
+
+        public Request( string page , string query , TextWriter output ) : base( page , query , output )
+        {
+        }
+
+        public override void SendKnownResponseHeader( int index , string value )
+        {
+            if ( index == HeaderContentType )
+            {
+                ContentType = value;
+            }
         }
     }
 }

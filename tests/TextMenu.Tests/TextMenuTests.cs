@@ -104,7 +104,7 @@ namespace DrameTec.TextMenu.Tests
         }
 
         [ Fact ]
-        public void IncludesAreWrittenOncePerPage()
+        public void IncludesAreWrittenOncePerPageAndServed()
         {
             string html = site.Page( "two.aspx" ,
                 "<html><body><form runat=\"server\">\n" +
@@ -115,6 +115,14 @@ namespace DrameTec.TextMenu.Tests
             Assert.Equal( 1 , Count( html , "<script language=\"JavaScript\" src=\"/app/WebResource.axd?d=" ) );
             Assert.Contains( "TM_menusRel_First" , html );
             Assert.Contains( "TM_menusRel_Second" , html );
+
+            string contentType;
+            string css = site.Get( "WebResource.axd" , Regex.Match( html , "href=\"/app/WebResource.axd\\?([^\"]+)\"" ).Groups[ 1 ].Value , out contentType );
+            Assert.Equal( "text/css" , contentType );
+            Assert.Contains( ".menuContainerDiv {" , css );
+            string script = site.Get( "WebResource.axd" , Regex.Match( html , "src=\"/app/WebResource.axd\\?([^\"]+)\"" ).Groups[ 1 ].Value , out contentType );
+            Assert.Equal( "text/javascript" , contentType );
+            Assert.Contains( "function TM_InitSingleStartElem( event , elem , itemId , menuId , rels )" , script );
 
             html = site.Page( "folder.aspx" ,
                 "<html><body><form runat=\"server\">\n" +
