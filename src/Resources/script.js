@@ -169,7 +169,11 @@ function TM_Show( menu , chain )
         var item = menu.open[ i ];
         if ( chain.indexOf( item ) == -1 )
         {
-            TM_Display( menu.submenus[ item.id.substring( 3 ) ] , "none" );
+            var open = menu.submenus[ item.id.substring( 3 ) ];
+            if ( open )
+            {
+                TM_Display( open , "none" );
+            }
             if ( item != menu.persisted )
             {
                 TM_Paint( item , menu.styles[ 0 ] , menu.styles[ 1 ] );

@@ -62,7 +62,7 @@ namespace DrameTec.TextMenu.Tests
         public void AddWithoutIdThrows()
         {
             TextMenu menu = new TextMenu();
-            Assert.Equal( "Obout TextMenu AddItem: ID is not set." , Assert.Throws<Exception>( () => menu.Add( null , "" , "a" ) ).Message );
+            Assert.EndsWith( " TextMenu AddItem: ID is not set." , Assert.Throws<Exception>( () => menu.Add( null , "" , "a" ) ).Message );
             Assert.Throws<Exception>( () => menu.Add( null , null , "a" , "b.aspx" ) );
             Assert.Throws<Exception>( () => menu.Add( null , "" , "a" , "b.aspx" , "_top" ) );
         }

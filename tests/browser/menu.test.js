@@ -43,6 +43,7 @@ const near = ( a, b ) => assert.ok( Math.abs( a - b ) <= 1.5, a + " is not at " 
 test( "submenus open below, nest beside and close", async () => {
     assert.equal( ( await box( "tm_Menu_MainMenu_0" ) ).shown, false );
 
+    await page.hover( "#tm_home" );
     await page.hover( "#tm_products" );
     const products = await box( "tm_products" ), submenu = await box( "tm_Menu_MainMenu_0" );
     assert.ok( submenu.shown );
