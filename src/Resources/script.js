@@ -67,9 +67,13 @@ function TM_AddRels( menu , rels )
             menu.parents[ container.id ] = document.getElementById( "tm_" + rels[ i ][ 1 ] );
         }
     }
-    for ( var itemId in menu.submenus )
+    // A second pass, so that every item with a submenu is known when the containers are prepared.
+    for ( var j = 0 ; j < rels.length ; j++ )
     {
-        TM_PrepareContainer( menu , menu.submenus[ itemId ] );
+        if ( menu.submenus[ rels[ j ][ 1 ] ] )
+        {
+            TM_PrepareContainer( menu , menu.submenus[ rels[ j ][ 1 ] ] );
+        }
     }
 }
 

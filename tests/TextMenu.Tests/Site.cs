@@ -36,7 +36,7 @@ namespace DrameTec.TextMenu.Tests
         {
             File.WriteAllText( Path.Combine( folder , name ) , Header + body );
             string contentType;
-            return host.Get( name , "" , out contentType );
+            return Get( name , "" , out contentType );
         }
 
         public string Get( string page , string query , out string contentType )
