@@ -752,7 +752,8 @@ namespace DrameTec.TextMenu
                         writer.Write( "<table class=\"menuItem\" id=\"tm_" + mi.ID + "\"" + ( RightToLeft ? "style=\"direction: rtl;\"" : "" ) + "><tbody><tr><td colspan=\"2\" unselectable=\"on\" id=\"tm_contentCell\">" +
                                 ( ( mi.Url.Length > 0 ) ? ( "<a href=\"" + mi.Url + "\"" + ( mi.UrlTarget.Length > 0 ? " target=\"" + mi.UrlTarget + "\"" : "" ) + ">" ) : "" ) +
                         mi.InnerHtml +
-                        "</a></td></tr></tbody></table>" );
+                        ( ( mi.Url.Length > 0 ) ? "</a>" : "" ) +
+                        "</td></tr></tbody></table>" );
                         writer.Write("</td></tr>");
                     }
 

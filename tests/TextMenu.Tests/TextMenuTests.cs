@@ -52,7 +52,7 @@ namespace DrameTec.TextMenu.Tests
             Assert.Contains( "<div class=\"menuContainerDiv\" id=\"tm_Menu_Menu1_1\"><table class=\"menuContainer\"><tbody><tr><td unselectable=\"on\"><table class=\"menuItem\" id=\"tm_m1a\">" , html );
             Assert.Contains( "<div class=\"menuContainerDiv\" id=\"tm_Menu_Menu1_2\"><table class=\"menuContainer\"><tbody><tr><td unselectable=\"on\"><table class=\"menuItem\" id=\"tm_m1a1\">" +
                 "<tbody><tr><td colspan=\"2\" unselectable=\"on\" id=\"tm_contentCell\"><a href=\"team.aspx\" target=\"_top\">Team</a>" , html );
-            Assert.Contains( "id=\"tm_contentCell\">About</a>" , html );
+            Assert.Contains( "id=\"tm_contentCell\">About</td></tr></tbody></table>" , html );
             Assert.Contains( "<div id=\"tm_Menu_Menu1_2__underlay\" class=\"menuContainerIframeUnderlay\" style=\"display:none;\"></div>" , html );
 
             Assert.Contains( "var TM_menusRel_Menu1 = [['Menu1_1','m1'],[\"Menu1_0\",\"m2\"],[\"Menu1_1\",\"m1\"],[\"Menu1_2\",\"m1a\"]];TM_InitMenu()</script>" , html );
