@@ -782,12 +782,12 @@ namespace DrameTec.TextMenu
                     // Double quotes are escaped because each value is placed inside a JavaScript
                     // string literal.
                     htmlwrtr.Write( "window.tm_" + this.ID + "_menuCssStyles=[\"" + 
-                        ColorBackground.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        ColorFont.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        Font.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        FontParent.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        ColorBackgroundOver.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        ColorFontOver.ToString().Replace("\"","\\\"") + 
+                        ColorBackground.Replace("\"","\\\"") + "\",\"" + 
+                        ColorFont.Replace("\"","\\\"") + "\",\"" + 
+                        Font.Replace("\"","\\\"") + "\",\"" + 
+                        FontParent.Replace("\"","\\\"") + "\",\"" + 
+                        ColorBackgroundOver.Replace("\"","\\\"") + "\",\"" + 
+                        ColorFontOver.Replace("\"","\\\"") + 
                         "\"];" );
                 
                     // Lower-cased so .NET "True" and "False" become valid JavaScript literals.
@@ -815,12 +815,12 @@ namespace DrameTec.TextMenu
                     htmlwrtr1.Write( "window.tm_" + this.ID + "_AlignMode=\"" + ( Vertical ? "vertical" : "horizontal" ) + "\";" );
 
                     htmlwrtr1.Write( "window.tm_" + this.ID + "_menuCssStyles=[\"" + 
-                        ColorBackground.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        ColorFont.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        Font.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        FontParent.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        ColorBackgroundOver.ToString().Replace("\"","\\\"") + "\",\"" + 
-                        ColorFontOver.ToString().Replace("\"","\\\"") + 
+                        ColorBackground.Replace("\"","\\\"") + "\",\"" + 
+                        ColorFont.Replace("\"","\\\"") + "\",\"" + 
+                        Font.Replace("\"","\\\"") + "\",\"" + 
+                        FontParent.Replace("\"","\\\"") + "\",\"" + 
+                        ColorBackgroundOver.Replace("\"","\\\"") + "\",\"" + 
+                        ColorFontOver.Replace("\"","\\\"") + 
                         "\"];" );
                 
                     htmlwrtr1.Write( "window.tm_" + this.ID + "_AutoPosition=" + this.AutoPosition.ToString().ToLower() + ";" );
