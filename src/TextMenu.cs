@@ -807,14 +807,13 @@ namespace DrameTec.TextMenu
                 }
                 else 
                 {
-                    StringBuilder scriptStr = new StringBuilder();
-                    StringWriter wrtr1 = new StringWriter();
-                    HtmlTextWriter htmlwrtr1 = new HtmlTextWriter( wrtr1 );
+                    StringWriter wrtr = new StringWriter();
+                    HtmlTextWriter htmlwrtr = new HtmlTextWriter( wrtr );
 
-                    htmlwrtr1.Write( "window.tm_" + this.ID + "_StyleFolder=\"" + StyleFolder + ( !StyleFolder.EndsWith("/") && StyleFolder.Length > 0 ? "/" : "" ) + "\";" );
-                    htmlwrtr1.Write( "window.tm_" + this.ID + "_AlignMode=\"" + ( Vertical ? "vertical" : "horizontal" ) + "\";" );
+                    htmlwrtr.Write( "window.tm_" + this.ID + "_StyleFolder=\"" + StyleFolder + ( !StyleFolder.EndsWith("/") && StyleFolder.Length > 0 ? "/" : "" ) + "\";" );
+                    htmlwrtr.Write( "window.tm_" + this.ID + "_AlignMode=\"" + ( Vertical ? "vertical" : "horizontal" ) + "\";" );
 
-                    htmlwrtr1.Write( "window.tm_" + this.ID + "_menuCssStyles=[\"" + 
+                    htmlwrtr.Write( "window.tm_" + this.ID + "_menuCssStyles=[\"" + 
                         ColorBackground.Replace("\"","\\\"") + "\",\"" + 
                         ColorFont.Replace("\"","\\\"") + "\",\"" + 
                         Font.Replace("\"","\\\"") + "\",\"" + 
@@ -823,20 +822,19 @@ namespace DrameTec.TextMenu
                         ColorFontOver.Replace("\"","\\\"") + 
                         "\"];" );
                 
-                    htmlwrtr1.Write( "window.tm_" + this.ID + "_AutoPosition=" + this.AutoPosition.ToString().ToLower() + ";" );
-                    htmlwrtr1.Write( "window.tm_" + this.ID + "_RightToLeft=" + this.RightToLeft.ToString().ToLower() + ";" );
-                    htmlwrtr1.Write( "window.tm_" + this.ID + "_SubMenuText=\"" + this.SubMenuText.Replace("\"","\\\"") + "\";" );
-                    htmlwrtr1.Write( "window.tm_" + this.ID + "_PersistHoveredItem=" + this.PersistHoveredItem.ToString().ToLower() + ";" );
+                    htmlwrtr.Write( "window.tm_" + this.ID + "_AutoPosition=" + this.AutoPosition.ToString().ToLower() + ";" );
+                    htmlwrtr.Write( "window.tm_" + this.ID + "_RightToLeft=" + this.RightToLeft.ToString().ToLower() + ";" );
+                    htmlwrtr.Write( "window.tm_" + this.ID + "_SubMenuText=\"" + this.SubMenuText.Replace("\"","\\\"") + "\";" );
+                    htmlwrtr.Write( "window.tm_" + this.ID + "_PersistHoveredItem=" + this.PersistHoveredItem.ToString().ToLower() + ";" );
                 
-                    htmlwrtr1.Write( "var TM_menusRel_" + this.ID + " = [" + menusRel + "];" );
+                    htmlwrtr.Write( "var TM_menusRel_" + this.ID + " = [" + menusRel + "];" );
 
-                    htmlwrtr1.Write( "TM_InitMenu();\n" );
+                    htmlwrtr.Write( "TM_InitMenu();\n" );
 
-                    htmlwrtr1.Flush();
-                    scriptStr.Append( wrtr1.GetStringBuilder().ToString() );
+                    htmlwrtr.Flush();
                     // The key includes the control ID so several menus on one page each register
                     // their own script.
-                    new ScriptManagerHelper(this).RegisterStartupScript(this, "TMScript"+ID, scriptStr.ToString(), true); 
+                    new ScriptManagerHelper(this).RegisterStartupScript(this, "TMScript"+ID, wrtr.GetStringBuilder().ToString(), true); 
                 } 
 
                 writer.WriteLine();
