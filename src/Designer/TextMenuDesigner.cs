@@ -14,26 +14,26 @@ namespace DrameTec.TextMenu.Designer
     {
         public override string GetDesignTimeHtml()
         {
-            string formData;
+            string designTimeHtml;
         
             try
             {
-                StringBuilder cssStyle = new StringBuilder();
+                StringBuilder html = new StringBuilder();
 
-                cssStyle.Append( "<div style=\"border:1px solid black; padding: 2px; width:200; background-color:#EEEEEE; text-align: center; vertical-align: middle;\">" );
-                cssStyle.Append( "<font style=\"font-family: Tahoma; font-size: 11px;\">" + ((TextMenu) Component).ID + "<br>DrameTec TextMenu v" + ((TextMenu) Component).ComponentVersion + "</font>" );
-                cssStyle.Append( "</div>" );
+                html.Append( "<div style=\"border:1px solid black; padding: 2px; width:200; background-color:#EEEEEE; text-align: center; vertical-align: middle;\">" );
+                html.Append( "<font style=\"font-family: Tahoma; font-size: 11px;\">" + ((TextMenu) Component).ID + "<br>DrameTec TextMenu v" + ((TextMenu) Component).ComponentVersion + "</font>" );
+                html.Append( "</div>" );
             
-                formData = cssStyle.ToString();
+                designTimeHtml = html.ToString();
             }
             catch ( Exception e )
             {
                 // Any failure while building the box is shown as a placeholder with the error
                 // message rather than breaking the design surface.
-                formData = GetErrorDesignTimeHtml( e );
+                designTimeHtml = GetErrorDesignTimeHtml( e );
             }
 
-            return formData;     
+            return designTimeHtml;     
         }
 
         protected override string GetErrorDesignTimeHtml( Exception e )
